@@ -430,7 +430,7 @@ namespace Zenrolor.Gui.Run.Global
         public TreeNode ConvertToolStripItemToTreeNode(ToolStripItem menuItem)
         {
             RunConfigMenuItem rcmi = new RunConfigMenuItem();
-            TreeNode treeNode = new TreeNode();
+            TreeNode treeNode = new RunConfigTreeNode();
             IStatusUpdate mStatus = menuItem as IStatusUpdate;
             if (mStatus != null)
             {
