@@ -79,6 +79,11 @@ namespace RunTests
             menuTree.Nodes.Insert(0, Node(customer));
             menuTree.Nodes["File"].Nodes.Add(Node(Item("FileSeparator")));
             (menuTree.Nodes["File"].Nodes["FileSeparator"].Tag as RunConfigMenuItem).Text = "-";
+            RunConfigMenuItem topSeparator = Item("TopSeparator");
+            topSeparator.Text = "-";
+            menuTree.Nodes.Insert(1, Node(topSeparator));
+            //Exit 仍在文件菜单中, Calc 排在它之后
+            menuTree.Nodes.Add(Node(Item("Tools"), Node(Item("Exit")), Node(Item("Calc"))));
             Handler.SerializeObject(menuTree, Handler.MenuConfig);
             Handler.SerializeObject(new List<RunConfigMenuItem> { customer, Item("Exit") }, Handler.ToolStripConfig);
             try
@@ -87,7 +92,9 @@ namespace RunTests
                 workbench.ToolBar.Items.Add(new ToolStripButton { Name = "Plain" });
                 Handler.InitCustomerMenuAndToolStrip(workbench.TopMenu, workbench.ToolBar);
 
-                Assert.Equal(new[] { "Customer", "File" }, Names(workbench.TopMenu.Items));
+                Assert.Equal(new[] { "Customer", "TopSeparator", "File", "Tools" }, Names(workbench.TopMenu.Items));
+                Assert.IsType<ToolStripSeparator>(workbench.TopMenu.Items[1]);
+                Assert.Equal(new[] { "Calc" }, Names(((ToolStripMenuItem)workbench.TopMenu.Items["Tools"]).DropDownItems));
                 ToolStripMenuItem file = (ToolStripMenuItem)workbench.TopMenu.Items["File"];
                 Assert.Equal(new[] { "Exit", "FileSeparator" }, Names(file.DropDownItems));
                 Assert.IsType<ToolStripSeparator>(file.DropDownItems[1]);
@@ -153,6 +160,13 @@ namespace RunTests
             Assert.False(form.TopLevel);
             Assert.Equal(DockStyle.Fill, form.Dock);
             Assert.NotNull(form.Controls["txtAmount"]);
+
+            //命名空间声明不是控件属性
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<Form xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" Text=\"样式\" />");
+            RunEngine.Instance.Tree.Nodes.Add("Styled", "Styled").Tag = file;
+            AppConfigHandler.SysConfigMenuCommand.Instance.Run("Styled", panel);
+            Assert.Equal("样式", panel.Controls[0].Text);
         }
 
         [Fact]

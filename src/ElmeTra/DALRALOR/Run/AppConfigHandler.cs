@@ -293,7 +293,7 @@ namespace Zenrolor.Gui.Run.Global
                         {
                             if (item == null)
                             {
-                                parentMenu.DropDownItems.Insert(index, matchItem);
+                                parentMenu.DropDownItems.Insert(Math.Min(index, parentMenu.DropDownItems.Count), matchItem);
                             }
                             else
                             {
@@ -375,7 +375,7 @@ namespace Zenrolor.Gui.Run.Global
         public ToolStripItem FindItemFromTopMenu(string id, MenuStrip topMenu)
         {
             ToolStripItem item = null;
-            foreach (ToolStripMenuItem mi in topMenu.Items)
+            foreach (ToolStripItem mi in topMenu.Items)
             {
                 if (IsMatchById(mi, id))
                 {

@@ -100,6 +100,7 @@ namespace Zenrolor.Gui.Run.Global
             foreach (XmlAttribute attr in element.Attributes)
             {
                 PropertyDescriptor property = TypeDescriptor.GetProperties(control)[attr.Name];
+                if (property == null) continue;
                 property.SetValue(control, property.Converter.ConvertFromInvariantString(attr.Value));
             }
             foreach (XmlNode node in element.ChildNodes)
