@@ -434,7 +434,7 @@ namespace Zenrolor.Gui.Run.Global
             IStatusUpdate mStatus = menuItem as IStatusUpdate;
             if (mStatus != null)
             {
-                treeNode.Name = (menuItem as IStatusUpdate).ID;
+                treeNode.Name = mStatus.ID;
             }
             else
             {
