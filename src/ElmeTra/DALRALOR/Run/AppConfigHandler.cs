@@ -497,7 +497,7 @@ namespace Zenrolor.Gui.Run.Global
             if (RunSchema.Instance.Exists())
             {
                 //加载权限
-                var purviewTable = UserInfo.Instance.GetPurview();
+                UserInfo.Instance.GetPurview();
             }
         }
         public class SysConfigMenuCommand : AbstractCommand
